@@ -62,6 +62,86 @@ class Radius_Decode
 	public static bool debug;
 	public Int16 attribute;
 	public Int16 attrlen;
+	static string[] acct_names = {"0","Start","Stop","Interim-Update","4","5","6","Accounting-On","Accounting-Off"};
+
+	/// <summary>
+	/// Splits a datagram into the header fields and the attribute data up to the header's length.
+	/// </summary>
+	public auth_hdr decode_hdr(byte[] buf)
+	{
+		auth_hdr auth = new auth_hdr();
+		auth.code = buf[0];
+		auth.id = buf[1];
+		auth.length = (ushort) IPAddress.NetworkToHostOrder(BitConverter.ToInt16(buf,2));
+		auth.vector = new Byte[16];
+		Array.Copy(buf,4,auth.vector,0,16);
+		auth.data = new Byte[auth.length-20];
+		Array.Copy(buf,20,auth.data,0,auth.data.Length);
+		return auth;
+	}
+
+	/// <summary>
+	/// Walks the attributes of an Accounting-Request into a new call record. The walk ends at an
+	/// attribute shorter than 2 bytes or one that runs past the data.
+	/// </summary>
+	public VoIP_ACCTPAK decode_acct(auth_hdr auth)
+	{
+		VoIP_ACCTPAK pak = new VoIP_ACCTPAK();
+		byte[] d = auth.data;
+		for(int i = 0; i+2 <= d.Length; i += attrlen)
+		{
+			attribute = d[i];
+			attrlen = d[i+1];
+			if(attrlen < 2 || i+attrlen > d.Length)
+				break;
+			string text = Encoding.UTF8.GetString(d,i+2,attrlen-2);
+			uint val = attrlen >= 6 ? (uint) IPAddress.NetworkToHostOrder(BitConverter.ToInt32(d,i+2)) : 0;
+			switch(attribute)
+			{
+				case 1: pak.username = text; break;
+				case 4: pak.nasipaddress = String.Format("{0}.{1}.{2}.{3}",d[i+2],d[i+3],d[i+4],d[i+5]); break;
+				case 5: pak.nasport = val; break;
+				case 6: pak.servicetype = val; break;
+				case 30: pak.calledstationid = text; break;
+				case 31: pak.callingstationid = text; break;
+				case 40: pak.accttype = val < acct_names.Length ? acct_names[val] : Convert.ToString(val); break;
+				case 41: pak.acctdelaytime = val; break;
+				case 42: pak.acctino = val; break;
+				case 43: pak.acctouto = val; break;
+				case 44: pak.acctsessid = text; break;
+				case 46: pak.acctsesstime = val; break;
+				case 47: pak.acctinp = val; break;
+				case 48: pak.acctoutp = val; break;
+				case 61: pak.nasporttype = val; break;
+				case 26:
+					prop_attr prop = new prop_attr();
+					prop.vendorid = (int) val;
+					prop.vendortype = d[i+6];
+					prop.vendorlength = d[i+7];
+					prop.info = Encoding.UTF8.GetString(d,i+8,prop.vendorlength-2);
+					if(prop.vendorid != 9)	// Cisco
+						break;
+					// Cisco sends "name=value"; the part after the first '=' is kept.
+					string info = prop.info.Substring(prop.info.IndexOf('=')+1);
+					switch(prop.vendortype)
+					{
+						case 23: pak.h323remoteaddr = info; break;
+						case 24: pak.h323confid = info; break;
+						case 25: pak.h323setuptime = info; break;
+						case 26: pak.h323callorigin = info; break;
+						case 27: pak.h323calltype = info; break;
+						case 28: pak.h323conntime = info; break;
+						case 29: pak.h323discontime = info; break;
+						case 30: pak.h323cause = info; break;
+						case 31: pak.h323quality = info; break;
+						case 33: pak.h323gwid = info; break;
+						case 35: pak.h323incconfid = info; break;
+					}
+					break;
+			}
+		}
+		return pak;
+	}
 	
 	/// <summary>
 	/// Sends a reply made of the 20-byte header only, with no attributes. Its authenticator is an
@@ -72,7 +152,7 @@ class Radius_Decode
 		bool logEnabled = true;
 		byte[] user_name = new Byte[16];
 		user_name.Initialize();
-		byte[] seed = new Byte[36];
+		byte[] seed = new Byte[20+secret.Length];
 		seed.Initialize();
 		// This is the reply length: a header only, with no attributes.
 		ushort zero = 20;
@@ -97,8 +177,6 @@ class Radius_Decode
 
 			
 
-			// The seed has room for 16 secret bytes after the 20-byte header. A longer secret
-			// throws, so the failure is logged and no reply is sent.
 			int secret_len = secret.Length;
 			Byte[] secret_buf = Encoding.ASCII.GetBytes(secret);
 			
