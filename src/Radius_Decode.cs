@@ -149,9 +149,6 @@ class Radius_Decode
 	/// </summary>
 	public void send_reply(auth_hdr auth, Socket s, EndPoint senderRemote, EventLog log)
 	{
-		bool logEnabled = true;
-		byte[] user_name = new Byte[16];
-		user_name.Initialize();
 		byte[] seed = new Byte[20+secret.Length];
 		seed.Initialize();
 		// This is the reply length: a header only, with no attributes.
@@ -161,8 +158,7 @@ class Radius_Decode
 		try
 		{
 			//construct accounting response
-			//construct accounting response
-			seed[0] =(byte) 5;                  // Accounting Response
+			seed[0] = 5;                        // Accounting Response
 			seed[1] = auth.id;                  // ID of the accounting request
 			// Converts the length to network byte order, so 20 goes on the wire as 0x00 0x14.
 			auth.length = (ushort) System.Net.IPAddress.HostToNetworkOrder((short)zero);
@@ -170,7 +166,7 @@ class Radius_Decode
 			Array.Copy(conv_2,0,seed,2,conv_2.Length);
 			// The request vector fills bytes 4 to 19 for now and is hashed in that position.
 			Array.Copy(auth.vector,0,seed,4,auth.vector.Length);
-			if(debug == logEnabled){
+			if(debug){
 				string MyError = String.Format("Sending Accounting-Response for {0} to {1}",Convert.ToString(auth.id),senderRemote);
 				log.WriteEntry(MyError, EventLogEntryType.Information);
 			}
@@ -187,13 +183,9 @@ class Radius_Decode
 			Array.Copy(authenticator,0,seed,4,16);// replace the request vector with the authenticator
 			Byte[] replybuf = new Byte[20];
 			replybuf.Initialize();
-			Byte[] buf = replybuf;
 			// Only the header is sent. The secret bytes stay out of the packet.
 			Array.Copy(seed,0,replybuf,0,20);
 			s.SendTo(replybuf,senderRemote);
-			user_name = null;
-			authenticator = null;
-			buf = null;
 		}
 		catch(Exception e)
 		{
