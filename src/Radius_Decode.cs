@@ -152,7 +152,7 @@ class Radius_Decode
 		byte[] seed = new Byte[20+secret.Length];
 		seed.Initialize();
 		// This is the reply length: a header only, with no attributes.
-		ushort zero = 20;
+		ushort reply_len = 20;
 
 		MD5 md5 = new MD5CryptoServiceProvider(); // new crypto instance
 		try
@@ -161,14 +161,14 @@ class Radius_Decode
 			seed[0] = 5;                        // Accounting Response
 			seed[1] = auth.id;                  // ID of the accounting request
 			// Converts the length to network byte order, so 20 goes on the wire as 0x00 0x14.
-			auth.length = (ushort) System.Net.IPAddress.HostToNetworkOrder((short)zero);
-			Byte[] conv_2 = BitConverter.GetBytes(auth.length);
-			Array.Copy(conv_2,0,seed,2,conv_2.Length);
+			auth.length = (ushort) System.Net.IPAddress.HostToNetworkOrder((short)reply_len);
+			Byte[] length_bytes = BitConverter.GetBytes(auth.length);
+			Array.Copy(length_bytes,0,seed,2,length_bytes.Length);
 			// The request vector fills bytes 4 to 19 for now and is hashed in that position.
 			Array.Copy(auth.vector,0,seed,4,auth.vector.Length);
 			if(debug){
-				string MyError = String.Format("Sending Accounting-Response for {0} to {1}",Convert.ToString(auth.id),senderRemote);
-				log.WriteEntry(MyError, EventLogEntryType.Information);
+				string MyMessage = String.Format("Sending Accounting-Response for {0} to {1}",Convert.ToString(auth.id),senderRemote);
+				log.WriteEntry(MyMessage, EventLogEntryType.Information);
 			}
 
 			
@@ -181,10 +181,10 @@ class Radius_Decode
 			// bytes for a six-character secret.
 			Byte[] authenticator = md5.ComputeHash(seed, 0, (secret_len+20));
 			Array.Copy(authenticator,0,seed,4,16);// replace the request vector with the authenticator
-			Byte[] replybuf = new Byte[20];
+			Byte[] replybuf = new Byte[reply_len];
 			replybuf.Initialize();
 			// Only the header is sent. The secret bytes stay out of the packet.
-			Array.Copy(seed,0,replybuf,0,20);
+			Array.Copy(seed,0,replybuf,0,reply_len);
 			s.SendTo(replybuf,senderRemote);
 		}
 		catch(Exception e)
